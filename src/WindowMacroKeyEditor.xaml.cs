@@ -86,7 +86,7 @@ namespace MarlinsKeyboard
 
 
             // ContentChanged is reached through the type and not the instance. The handler is
-            // removed again on save and cancel.
+            // removed again on cancel, and where a save closes the window.
             KeyDisplayPanel.ContentChanged += KeyDisplayPanel_ContentChanged;
             TextBoxDelayTime.PreviewTextInput += TextBoxDelayTime_PreviewTextInput;
             TextBoxDelayTime.TextChanged += TextBoxDelayTime_TextChanged;
@@ -543,6 +543,7 @@ namespace MarlinsKeyboard
                                 keyboardListener.Dispose();
                                 keyboardListener = null;
                             }
+                            KeyDisplayPanel.ContentChanged -= KeyDisplayPanel_ContentChanged;
                             this.Close();
 
                         }
@@ -583,6 +584,7 @@ namespace MarlinsKeyboard
                             {
                                 this.Saved(this, eee, true);
                             }
+                            KeyDisplayPanel.ContentChanged -= KeyDisplayPanel_ContentChanged;
                             this.Close();
                         }
 
@@ -590,8 +592,6 @@ namespace MarlinsKeyboard
 
 
                 }
-
-                KeyDisplayPanel.ContentChanged -= KeyDisplayPanel_ContentChanged;
             }
         }
 
@@ -786,7 +786,7 @@ namespace MarlinsKeyboard
             ButtonRecord.SetValue(ButtonAttachedProperties.StatusProperty, recordStatus);
             // The next event recorded starts without a delay in front of it.
             isCalculateDelay = false;
-            MyKeyDisplayPanel.Focus();
+            KeyDisplayPanel.Focus();
         }
         void OnPropertyChanged(String propertyName)
         {
