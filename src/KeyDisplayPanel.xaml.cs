@@ -8,8 +8,7 @@ namespace MarlinsKeyboard
 {
     /// <summary>
     /// Shows MacroProfile.Keys of its DataContext and reports the user's edits through ContentChanged.
-    /// Indices are positions in Keys, taken from the item containers: the fixed-delay option puts one
-    /// KeyInfo object at every delay position, so Keys.IndexOf would give the wrong one.
+    /// Indices are positions in Keys, taken from the item containers.
     /// </summary>
     public partial class KeyDisplayPanel : UserControl
     {

@@ -202,17 +202,27 @@ namespace MarlinsKeyboard
             {
                 // Keys is the sequence shaped by the chosen delay option, and UserInputKeys is the
                 // recorded sequence it is rebuilt from. The deletion works on copies of both and
-                // then replaces both collections.
+                // then replaces both collections. Where "No delay" left Keys without the recorded
+                // delays, both copies are of UserInputKeys, and Keys is rebuilt without delays at
+                // the end.
                 List<KeyInfo>[] lTemp = new List<KeyInfo>[2];
                 List<int> delIndices = null;
-                lTemp[0] = new List<KeyInfo>(MacroProfile.Keys.Clone() as KeyCollection);
+                bool bNoDelay = MacroProfile.Keys.Count != MacroProfile.UserInputKeys.Count;
+                lTemp[0] = new List<KeyInfo>((bNoDelay ? MacroProfile.UserInputKeys : MacroProfile.Keys).Clone() as KeyCollection);
                 lTemp[1] = new List<KeyInfo>(MacroProfile.UserInputKeys.Clone() as KeyCollection);
+                // As the panel does in Keys, the recorded delay between the key's down and up goes
+                // too, where it is all that lies between them.
+                List<int> indices = e.ItemIndices.ConvertAll(UserInputIndex);
+                if (indices.Count == 2 && indices[0] - indices[1] == 2 && lTemp[1][indices[1] + 1].Type == KeyInfoType.DelayTime)
+                {
+                    indices.Insert(1, indices[1] + 1);
+                }
 
                 // to remove a key, it also need to remove its delay time.
-                for (int i = 0; i < e.ItemIndices.Count; i++)
+                for (int i = 0; i < indices.Count; i++)
                 {
-                    lTemp[0].RemoveAt(e.ItemIndices[i]);
-                    lTemp[1].RemoveAt(e.ItemIndices[i]);
+                    lTemp[0].RemoveAt(indices[i]);
+                    lTemp[1].RemoveAt(indices[i]);
                 }
 
                 //to combine two delay time to one
@@ -251,10 +261,35 @@ namespace MarlinsKeyboard
                     lTemp[0].RemoveAt(0);
                     lTemp[1].RemoveAt(0);
                 }
+                if (bNoDelay)
+                {
+                    lTemp[0].RemoveAll(x => x.Type == KeyInfoType.DelayTime);
+                }
 
                 MacroProfile.Keys = new KeyCollection(lTemp[0]);
                 MacroProfile.UserInputKeys = new KeyCollection(lTemp[1]);
             }
+        }
+
+        /// <summary>
+        /// The UserInputKeys index of the entry at keysIndex in Keys. "No delay" leaves Keys without
+        /// the recorded delays, and then the index counts the key entries of UserInputKeys alone.
+        /// </summary>
+        private int UserInputIndex(int keysIndex)
+        {
+            if (MacroProfile.Keys.Count == MacroProfile.UserInputKeys.Count)
+            {
+                return keysIndex;
+            }
+            int keyCount = 0;
+            for (int i = 0; i < MacroProfile.UserInputKeys.Count; i++)
+            {
+                if (MacroProfile.UserInputKeys[i].Type != KeyInfoType.DelayTime && keyCount++ == keysIndex)
+                {
+                    return i;
+                }
+            }
+            return -1;
         }
 
         void RadioButton_Checked(object sender, RoutedEventArgs e)
@@ -283,14 +318,16 @@ namespace MarlinsKeyboard
                 // If the delay box does not hold a number, Keys is left unchanged.
                 if (int.TryParse(TextBoxDelayTime.Text, out delay))
                 {
-                    KeyInfo tmpItem = new KeyInfo();
-                    tmpItem.DelayTime = delay;
-                    tmpItem.Type = KeyInfoType.DelayTime;
                     List<KeyInfo> tmpItems = new List<KeyInfo>(MacroProfile.UserInputKeys);
                     for (int i = 0; i < tmpItems.Count; i++)
                     {
                         if (tmpItems[i].Type == KeyInfoType.DelayTime)
                         {
+                            // Each position gets its own entry, so that editing one delay in the
+                            // panel leaves the others as they are.
+                            KeyInfo tmpItem = new KeyInfo();
+                            tmpItem.DelayTime = delay;
+                            tmpItem.Type = KeyInfoType.DelayTime;
                             tmpItems[i] = tmpItem;
                         }
                     }
@@ -378,6 +415,7 @@ namespace MarlinsKeyboard
             int physicalScreenResolutionX = NativeCodeLib1.GetPhysicalScreenResolutionWidth();
             int physicalScreenResolutionY = NativeCodeLib1.GetPhysicalScreenResolutionHeight();
             System.Drawing.Graphics g = System.Drawing.Graphics.FromHwnd(IntPtr.Zero);
+            g.Dispose();
             wpfDPI = 96 * source.CompositionTarget.TransformFromDevice.M11;
             this.currentDPI = DPI;
             // The scale is the primary screen's reported width over its physical width. For
@@ -614,8 +652,10 @@ namespace MarlinsKeyboard
                     KeyInfo delayTimeItem = new KeyInfo();
                     delayTimeItem.Type = KeyInfoType.DelayTime;
                     // In fixed mode the typed value is stored in both lists, so these entries hold
-                    // the fixed value, not the measured gap.
-                    delayTimeItem.DelayTime = Convert.ToInt32(TextBoxDelayTime.Text);
+                    // the fixed value, not the measured gap. While the box holds no number, the
+                    // macro's last fixed delay is used.
+                    int delay;
+                    delayTimeItem.DelayTime = int.TryParse(TextBoxDelayTime.Text, out delay) ? delay : MacroProfile.FixedDelay;
                     MacroProfile.Keys.Add(delayTimeItem);
                     MacroProfile.UserInputKeys.Add(delayTimeItem);
                 }
@@ -668,7 +708,7 @@ namespace MarlinsKeyboard
                     modifiedItem.VKey = args.Key;
                     modifiedItem.Type = MacroProfile.Keys[this.modifyKeyIndices[i]].Type;
                     MacroProfile.Keys[this.modifyKeyIndices[i]] = modifiedItem;
-                    MacroProfile.UserInputKeys[this.modifyKeyIndices[i]] = modifiedItem;
+                    MacroProfile.UserInputKeys[UserInputIndex(this.modifyKeyIndices[i])] = modifiedItem;
                 }
                 KeyDisplayPanel.LabelHint.Content = this.Resources["LangMacroKeyMessage4"].ToString();
                 KeyDisplayPanel.LabelHint.Foreground = new SolidColorBrush(System.Windows.Media.Color.FromRgb(117, 117, 117));
@@ -702,7 +742,8 @@ namespace MarlinsKeyboard
                 {
                     KeyInfo delayTimeItem = new KeyInfo();
                     delayTimeItem.Type = KeyInfoType.DelayTime;
-                    delayTimeItem.DelayTime = Convert.ToInt32(TextBoxDelayTime.Text);
+                    int delay;
+                    delayTimeItem.DelayTime = int.TryParse(TextBoxDelayTime.Text, out delay) ? delay : MacroProfile.FixedDelay;
                     MacroProfile.Keys.Add(delayTimeItem);
                     MacroProfile.UserInputKeys.Add(delayTimeItem);
                 }
