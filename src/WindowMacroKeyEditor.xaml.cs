@@ -46,7 +46,6 @@ namespace MarlinsKeyboard
         public event ButtonSaveClicked Saved;
         public event ButtonCancelClicked Cancel;
         MacroKeyEditorMode mode;
-        BrushConverter conv = new BrushConverter();
         bool isCalculateDelay = false;
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -56,7 +55,6 @@ namespace MarlinsKeyboard
         private List<int> modifyKeyIndices = null;
         private List<string> lMacronames = null;
         private static GABase GAUtil = new GABase();
-        private GAEventCommandParam param = new GAEventCommandParam();
 
 
         #endregion
@@ -845,7 +843,6 @@ namespace MarlinsKeyboard
     /// </summary>
     public class KeyInfo
     {
-        private int delayTime;
         public Key VKey { get; set; }
         public int Timestamp { get; set; }
         public KeyInfoType Type { get; set; }

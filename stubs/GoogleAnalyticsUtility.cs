@@ -21,8 +21,4 @@ namespace GoogleAnalyticsUtility
             Trace.WriteLine("GA event: " + category + ", " + action + ", " + label + ", " + value);
         }
     }
-
-    public class GAEventCommandParam
-    {
-    }
 }
