@@ -6,7 +6,7 @@ namespace NativeCodeLibrary
 {
     public static class NativeCodeLib1
     {
-        private const int LOGPIXELSX = 88, DESKTOPVERTRES = 117, DESKTOPHORZRES = 118;
+        private const int LOGPIXELSX = 88, DESKTOPHORZRES = 118;
         private const uint SWP_NOSIZE = 0x0001, SWP_NOZORDER = 0x0004, SWP_NOACTIVATE = 0x0010;
 
         [StructLayout(LayoutKind.Sequential)]
@@ -44,14 +44,6 @@ namespace NativeCodeLibrary
         public static int GetPhysicalScreenResolutionWidth()
         {
             return GetScreenCaps(DESKTOPHORZRES);
-        }
-
-        /// <summary>
-        /// The screen's height in physical pixels.
-        /// </summary>
-        public static int GetPhysicalScreenResolutionHeight()
-        {
-            return GetScreenCaps(DESKTOPVERTRES);
         }
 
         /// <summary>

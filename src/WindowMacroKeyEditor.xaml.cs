@@ -3,7 +3,6 @@ using CruiserUtility;
 using GoogleAnalyticsUtility;
 using NativeCodeLibrary;
 using System;
-using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
@@ -13,7 +12,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Interop;
-using System.Windows.Markup;
 using System.Windows.Media;
 using WpfStyleLibrary;
 
@@ -411,9 +409,6 @@ namespace MarlinsKeyboard
             Rectangle bounds = System.Windows.Forms.Screen.PrimaryScreen.Bounds;
             //收集系統斷訊DPI可應用于 physical screen resolution
             int physicalScreenResolutionX = NativeCodeLib1.GetPhysicalScreenResolutionWidth();
-            int physicalScreenResolutionY = NativeCodeLib1.GetPhysicalScreenResolutionHeight();
-            System.Drawing.Graphics g = System.Drawing.Graphics.FromHwnd(IntPtr.Zero);
-            g.Dispose();
             wpfDPI = 96 * source.CompositionTarget.TransformFromDevice.M11;
             this.currentDPI = DPI;
             // The scale is the primary screen's reported width over its physical width. For
@@ -422,7 +417,6 @@ namespace MarlinsKeyboard
             this.scaleFactor = (double)bounds.Width / physicalScreenResolutionX;
             this.Width = this.Width * this.scaleFactor;
             this.Height = this.Height * this.scaleFactor;
-            this.currentDPI = DPI;
             this.UpdateLayoutTransform(scaleFactor);
 
             NativeCodeLib1.SetWindowPositionToCenter(source.Handle);
@@ -451,8 +445,7 @@ namespace MarlinsKeyboard
 
         void ButtonCancel_Click(object sender, RoutedEventArgs e)
         {
-            String GaPreRout = "/Macro_Keys";
-            GAUtil.SetCustomDimension(19, GaPreRout);
+            GAUtil.SetCustomDimension(19, "/Macro_Keys");
 
             //send GA page view event
             if (this.mode == MacroKeyEditorMode.MODIFY)
@@ -501,8 +494,7 @@ namespace MarlinsKeyboard
 
         void ButtonSave_Click(object sender, RoutedEventArgs e)
         {
-            String GaPreRoute = "/Macro_Keys";
-            GAUtil.SetCustomDimension(19, GaPreRoute);
+            GAUtil.SetCustomDimension(19, "/Macro_Keys");
 
             //send GA Page view event and clean dimension
 
@@ -859,7 +851,7 @@ namespace MarlinsKeyboard
         {
             BrushConverter conv = new BrushConverter();
             Visibility v = (Visibility)value;
-            if (v == Visibility.Visible) return (SolidColorBrush)conv.ConvertFromString("#f9350f");
+            if (v == Visibility.Visible) return conv.ConvertFromString("#f9350f");
             else
                 return new SolidColorBrush(System.Windows.Media.Colors.Transparent);
         }
