@@ -40,7 +40,7 @@ namespace MarlinsKeyboard
         }
 
         RecordButtonStatus recordStatus = RecordButtonStatus.Record;
-        CbxItemSrc temp = null;
+        CbxItemSrc originalProfile = null;
         public event ButtonSaveClicked Saved;
         public event ButtonCancelClicked Cancel;
         MacroKeyEditorMode mode;
@@ -71,7 +71,7 @@ namespace MarlinsKeyboard
             ButtonRecord.Click += ButtonRecord_Click;
             ButtonSave.Click += ButtonSave_Click;
             ButtonCancel.Click += ButtonCancel_Click;
-            temp = dataSource;
+            originalProfile = dataSource;
 
             ButtonClear.Click += ButtonClear_Click;
             this.Loaded += WindowMacroKeyEditor_Loaded;
@@ -358,7 +358,7 @@ namespace MarlinsKeyboard
         // verify profile name
         void txtProfile_Changed(object sender, System.Windows.Controls.TextChangedEventArgs args)
         {
-            bool bCheckMacroName = false;
+            bool bSameMacroName = false;
 
             // A blank name shows the warning and skips the duplicate check.
             if (this.txtProfile.Text == "")
@@ -370,11 +370,11 @@ namespace MarlinsKeyboard
             else
             {   // check  macro name (whether has been  taken) 
                 // Names are compared after ToLower, so "Macro1" and "macro1" count as the same.
-                foreach (String ii in lMacronames)
+                foreach (String macroName in lMacronames)
                 {
-                    if (ii.ToLower() == this.txtProfile.Text.ToLower())
+                    if (macroName.ToLower() == this.txtProfile.Text.ToLower())
                     {
-                        bCheckMacroName = true;
+                        bSameMacroName = true;
                         break;
                     }
                 }
@@ -382,7 +382,7 @@ namespace MarlinsKeyboard
             }
 
 
-            if (bCheckMacroName)
+            if (bSameMacroName)
             {
                 this.lblSameNameWarning.Visibility = Visibility.Visible;
                 this.lblSameNameWarning.Content = this.Resources["LangMacroKeySameMacroName"].ToString() + "  \"" + txtProfile.Text + "\"";
@@ -399,7 +399,7 @@ namespace MarlinsKeyboard
             // The window edits the object returned by Copy. The dataSource it was given is only
             // read again on save, to check whether the name changed. When a dataSource is given
             // the mode is MODIFY, and otherwise it is CREATE.
-            if (temp != null) { MacroProfile = temp.Copy(); mode = MacroKeyEditorMode.MODIFY; }
+            if (originalProfile != null) { MacroProfile = originalProfile.Copy(); mode = MacroKeyEditorMode.MODIFY; }
             else { MacroProfile = new CbxItemSrc(); mode = MacroKeyEditorMode.CREATE; }
 
 
@@ -513,7 +513,7 @@ namespace MarlinsKeyboard
             }
 
 
-            bool bCheckMacroName = false;
+            bool bSameMacroName = false;
 
             // Nothing is saved unless a handler is attached to Saved.
             if (this.Saved != null)
@@ -544,11 +544,11 @@ namespace MarlinsKeyboard
                 else
                 {
 
-                    foreach (String ii in lMacronames)
+                    foreach (String macroName in lMacronames)
                     {
-                        if (ii.ToLower() == this.MacroProfile.StrMacroName.ToLower())
+                        if (macroName.ToLower() == this.MacroProfile.StrMacroName.ToLower())
                         {
-                            bCheckMacroName = true;
+                            bSameMacroName = true;
                             break;
                         }
                     }
@@ -558,13 +558,13 @@ namespace MarlinsKeyboard
                     // of the profile is handed over and the window closes.
                     if (this.mode == MacroKeyEditorMode.CREATE)
                     {
-                        if (bCheckMacroName == false)
+                        if (bSameMacroName == false)
                         {
 
-                            MacroKeySavedEventArgs eee = new MacroKeySavedEventArgs();
-                            eee.mode = this.mode;
-                            eee.item = MacroProfile.Copy();
-                            this.Saved(this, eee, true);
+                            MacroKeySavedEventArgs savedArgs = new MacroKeySavedEventArgs();
+                            savedArgs.mode = this.mode;
+                            savedArgs.item = MacroProfile.Copy();
+                            this.Saved(this, savedArgs, true);
 
                             if (keyboardListener != null)
                             {
@@ -575,7 +575,7 @@ namespace MarlinsKeyboard
                             this.Close();
 
                         }
-                        else if (bCheckMacroName == true)
+                        else if (bSameMacroName == true)
                         {
 
 
@@ -589,7 +589,7 @@ namespace MarlinsKeyboard
                     {
                         // In MODIFY mode a name found in the list shows the duplicate warning, and
                         // the window stays open.
-                        if (bCheckMacroName == true)
+                        if (bSameMacroName == true)
                         {
                             lblSameNameWarning.Visibility = Visibility.Visible;
                             lblSameNameWarning.Content = this.Resources["LangMacroKeySameMacroName"].ToString() + "  \"" + macroProfile.StrMacroName + "\"";
@@ -599,18 +599,18 @@ namespace MarlinsKeyboard
                         }
                         else
                         {
-                            MacroKeySavedEventArgs eee = new MacroKeySavedEventArgs();
-                            eee.mode = this.mode;
-                            eee.item = MacroProfile.Copy();
+                            MacroKeySavedEventArgs savedArgs = new MacroKeySavedEventArgs();
+                            savedArgs.mode = this.mode;
+                            savedArgs.item = MacroProfile.Copy();
                             // The last argument of Saved is false only when an edited macro keeps
                             // its original name. A new macro or a renamed one passes true.
-                            if (macroProfile.StrMacroName == temp.StrMacroName)
+                            if (macroProfile.StrMacroName == originalProfile.StrMacroName)
                             {
-                                this.Saved(this, eee, false);
+                                this.Saved(this, savedArgs, false);
                             }
                             else
                             {
-                                this.Saved(this, eee, true);
+                                this.Saved(this, savedArgs, true);
                             }
                             KeyDisplayPanel.ContentChanged -= KeyDisplayPanel_ContentChanged;
                             this.Close();
